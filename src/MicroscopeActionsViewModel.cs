@@ -185,9 +185,8 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
             "Nav-Cam Installed", 
             ShowMessageButtons.YesNo, 
             ShowMessageImage.Question);
-          // Answering Yes means mounted on the door, so NavCamIsExternal is set to true only when
-          // the answer is No.
-          appSettings.NavCamIsExternal = result == ShowMessageResult.No;
+          // Answering Yes means mounted on the door, which is the external NavCam.
+          appSettings.NavCamIsExternal = result == ShowMessageResult.Yes;
         }
 
         // The grab is started asynchronously; progress is shown through the begin and end events,

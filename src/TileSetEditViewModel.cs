@@ -22,7 +22,6 @@ using Rendario.Applications.Perseus.Plugin.XT.Manager;
 using Rendario.Types;
 using Rendario.Common.Metadata;
 using Rendario.Common.Quantities;
-using Rendario.Imaging.AdornedImage;
 
 using RENDARIO.Applications.GenericInterface.Version2;
 using RENDARIO.Applications.GenericInterfaceFactory;
@@ -87,6 +86,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
 			this.xtAppSettings = xtAppSettings;
 			xtAppSettings.PropertyChanged += xtAppSettings_PropertyChanged;
+			xtAppSettings.GdiEntries.CollectionChanged += GdiEntries_CollectionChanged;
 
 			PropertyChanged += TileSetEditViewModel_PropertyChanged;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Rendario.Applications.Perseus.Common.Manager.Services;
 using Rendario.Applications.Perseus.Common.ViewModels;
 using Rendario.Applications.Perseus.Plugin.Interfaces;
 using Rendario.Applications.Perseus.Plugin.XT.Manager;
-using RENDARIO.Applications.GenericInterfaceFactory.ViewModels;
 using Rendario.Common.Metadata;
 using Rendario.Logging;
 

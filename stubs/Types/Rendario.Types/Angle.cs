@@ -1,0 +1,108 @@
+// Stand-in for the maker's Rendario.Types library: angles and their units.
+using System;
+
+namespace Rendario.Types
+{
+    /// <summary>
+    /// An immutable angle: a value in an angle unit. Angles are equal when they are the same
+    /// angle within a relative 1e-9, whatever their units.
+    /// </summary>
+    public class Angle
+    {
+        private readonly double value;
+        private readonly AngleUnit unit;
+
+        public Angle(double value, AngleUnit unit)
+        {
+            if (unit == null)
+            {
+                throw new ArgumentNullException("unit");
+            }
+
+            this.value = value;
+            this.unit = unit;
+        }
+
+        /// <summary>
+        /// The value in the angle's own unit.
+        /// </summary>
+        public double Value
+        {
+            get { return this.value; }
+        }
+
+        public AngleUnit Unit
+        {
+            get { return this.unit; }
+        }
+
+        /// <summary>
+        /// The value in radians.
+        /// </summary>
+        public double RawValue
+        {
+            get { return this.GetValue(AngleUnit.Radians); }
+        }
+
+        public double GetValue(AngleUnit unit)
+        {
+            if (unit == null)
+            {
+                throw new ArgumentNullException("unit");
+            }
+
+            if (unit == this.unit)
+            {
+                return this.value;
+            }
+
+            return this.value * this.unit.FactorToRadians / unit.FactorToRadians;
+        }
+
+        public static bool operator ==(Angle left, Angle right)
+        {
+            if (object.ReferenceEquals(left, right))
+            {
+                return true;
+            }
+
+            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
+            {
+                return false;
+            }
+
+            return QuantityMath.AreEqual(left.RawValue, right.RawValue);
+        }
+
+        public static bool operator !=(Angle left, Angle right)
+        {
+            return !(left == right);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this == (obj as Angle);
+        }
+
+        public override int GetHashCode()
+        {
+            return QuantityMath.HashOf(this.RawValue);
+        }
+
+        /// <summary>
+        /// The value and unit in the invariant culture, e.g. "12.5°" or "0.5 rad".
+        /// </summary>
+        public override string ToString()
+        {
+            return this.ToString(null);
+        }
+
+        /// <summary>
+        /// The value formatted with a numeric format, then the unit.
+        /// </summary>
+        public string ToString(string format)
+        {
+            return this.unit.Append(QuantityMath.Format(this.value, format));
+        }
+    }
+}
