@@ -376,27 +376,38 @@ namespace Rendario.Applications.Perseus.Host
         }
     }
 
+    /// <summary>
+    /// Layer locks by layer guid; a layer is unlocked until a caller locks it.
+    /// </summary>
     public class LayerLockService : ILayerLockService
     {
-        private readonly Dictionary<Guid, LayerLock> locks = new Dictionary<Guid, LayerLock>();
+        private readonly HashSet<Guid> locked = new HashSet<Guid>();
 
         public ILayerLock this[Guid layerGuid]
         {
-            get
+            get { return new LayerLock(this.locked.Contains(layerGuid)); }
+        }
+
+        public void SetLocked(Guid layerGuid, bool value)
+        {
+            if (value)
             {
-                LayerLock result;
-                if (!this.locks.TryGetValue(layerGuid, out result))
-                {
-                    result = new LayerLock();
-                    this.locks.Add(layerGuid, result);
-                }
-                return result;
+                this.locked.Add(layerGuid);
+            }
+            else
+            {
+                this.locked.Remove(layerGuid);
             }
         }
 
         private class LayerLock : ILayerLock
         {
-            public bool IsLocked { get; set; }
+            public LayerLock(bool isLocked)
+            {
+                this.IsLocked = isLocked;
+            }
+
+            public bool IsLocked { get; private set; }
         }
     }
 

@@ -28,6 +28,7 @@ namespace Rendario.Applications.Perseus.Host
             this.Viewer = new ViewerService();
             this.ViewerObjects = new ViewerObjectsService();
             this.Stitching = new StitchingService();
+            this.LayerLocks = new LayerLockService();
 
             this.Services.Register<IMessageService>(this.MessageService);
             this.Services.Register<IJobDirector>(this.JobDirector);
@@ -40,7 +41,7 @@ namespace Rendario.Applications.Perseus.Host
             this.Services.Register<IViewerService>(this.Viewer);
             this.Services.Register<IViewerObjectsService>(this.ViewerObjects);
             this.Services.Register<IStitchingService>(this.Stitching);
-            this.Services.Register<ILayerLockService>(new LayerLockService());
+            this.Services.Register<ILayerLockService>(this.LayerLocks);
             this.Services.Register<ILicenseManager>(new LicenseManager());
         }
 
@@ -67,6 +68,8 @@ namespace Rendario.Applications.Perseus.Host
         public ViewerObjectsService ViewerObjects { get; private set; }
 
         public StitchingService Stitching { get; private set; }
+
+        public LayerLockService LayerLocks { get; private set; }
     }
 
     /// <summary>

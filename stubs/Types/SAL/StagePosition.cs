@@ -9,10 +9,6 @@ namespace Rendario.Applications.SAL
     /// </summary>
     public class StagePosition
     {
-        public StagePosition()
-        {
-        }
-
         public StagePosition(Length x, Length y, Length z, Angle r)
         {
             this.X = x;

@@ -1,0 +1,205 @@
+// Stand-in for the maker's Rendario.Types library: what lengths and dwell times share, a value
+// in one of a few units that are powers of ten of each other.
+using System;
+
+namespace Rendario.Types
+{
+    /// <summary>
+    /// A unit that is a power of ten of its quantity's base unit (metres, seconds). Only the
+    /// static instances of each unit class exist, so units compare by reference.
+    /// </summary>
+    public abstract class DecimalUnit
+    {
+        private readonly string symbol;
+        private readonly int exponent;
+
+        protected DecimalUnit(string symbol, int exponent)
+        {
+            this.symbol = symbol;
+            this.exponent = exponent;
+        }
+
+        /// <summary>
+        /// The symbol written after a value, e.g. "µm".
+        /// </summary>
+        public string Symbol
+        {
+            get { return this.symbol; }
+        }
+
+        /// <summary>
+        /// The power of ten of the base unit, used for exact conversions.
+        /// </summary>
+        internal int Exponent
+        {
+            get { return this.exponent; }
+        }
+
+        public override string ToString()
+        {
+            return this.symbol;
+        }
+    }
+
+    /// <summary>
+    /// An immutable value in a decimal unit. Values are equal when they are the same amount
+    /// within a relative 1e-9, whatever their units; ordering with a null operand is false.
+    /// </summary>
+    public abstract class DecimalQuantity<TSelf, TUnit>
+        where TSelf : DecimalQuantity<TSelf, TUnit>
+        where TUnit : DecimalUnit
+    {
+        private readonly double value;
+        private readonly TUnit unit;
+
+        protected DecimalQuantity(double value, TUnit unit)
+        {
+            if (unit == null)
+            {
+                throw new ArgumentNullException("unit");
+            }
+
+            this.value = value;
+            this.unit = unit;
+        }
+
+        /// <summary>
+        /// The value in the quantity's own unit.
+        /// </summary>
+        public double Value
+        {
+            get { return this.value; }
+        }
+
+        public TUnit Unit
+        {
+            get { return this.unit; }
+        }
+
+        /// <summary>
+        /// The value in the base unit (metres, seconds).
+        /// </summary>
+        public double RawValue
+        {
+            get { return QuantityMath.ScaleByPowerOfTen(this.value, this.unit.Exponent); }
+        }
+
+        public double GetValue(TUnit unit)
+        {
+            if (unit == null)
+            {
+                throw new ArgumentNullException("unit");
+            }
+
+            return QuantityMath.ScaleByPowerOfTen(this.value, this.unit.Exponent - unit.Exponent);
+        }
+
+        public static bool operator ==(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            if (object.ReferenceEquals(left, right))
+            {
+                return true;
+            }
+
+            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
+            {
+                return false;
+            }
+
+            return QuantityMath.AreEqual(left.RawValue, right.RawValue);
+        }
+
+        public static bool operator !=(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            return !(left == right);
+        }
+
+        public static bool operator <(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            return Compare(left, right, -1, -1);
+        }
+
+        public static bool operator >(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            return Compare(left, right, 1, 1);
+        }
+
+        public static bool operator <=(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            return Compare(left, right, -1, 0);
+        }
+
+        public static bool operator >=(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            return Compare(left, right, 0, 1);
+        }
+
+        /// <summary>
+        /// Adds in the left operand's unit; null if either operand is null.
+        /// </summary>
+        public static TSelf operator +(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
+            {
+                return null;
+            }
+
+            return left.Create(left.value + right.GetValue(left.unit), left.unit);
+        }
+
+        /// <summary>
+        /// Subtracts in the left operand's unit; null if either operand is null.
+        /// </summary>
+        public static TSelf operator -(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
+        {
+            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
+            {
+                return null;
+            }
+
+            return left.Create(left.value - right.GetValue(left.unit), left.unit);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this == (obj as DecimalQuantity<TSelf, TUnit>);
+        }
+
+        public override int GetHashCode()
+        {
+            return QuantityMath.HashOf(this.RawValue);
+        }
+
+        /// <summary>
+        /// The value and unit in the invariant culture, e.g. "100 µm".
+        /// </summary>
+        public override string ToString()
+        {
+            return this.ToString(null);
+        }
+
+        /// <summary>
+        /// The value formatted with a numeric format, then the unit: "0.####" gives "0.05 mm".
+        /// </summary>
+        public string ToString(string format)
+        {
+            return QuantityMath.Format(this.value, format) + " " + this.unit.Symbol;
+        }
+
+        /// <summary>
+        /// A new value of the same kind.
+        /// </summary>
+        protected abstract TSelf Create(double value, TUnit unit);
+
+        private static bool Compare(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right, int lowest, int highest)
+        {
+            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
+            {
+                return false;
+            }
+
+            int order = QuantityMath.Compare(left.RawValue, right.RawValue);
+            return order >= lowest && order <= highest;
+        }
+    }
+}
