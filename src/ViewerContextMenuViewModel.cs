@@ -110,7 +110,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       // open project; all four must hold.
       var isConnectedAndReady = this.microscopeManager.IsConnected &&
                                 !this.systemLockService.IsLocked &&
-                                this.jobDirector.State == JobState.Ready &&
+                                this.jobDirector.State == JobState.Inactive &&
                                 this.applicationService.CurrentProject != null;
 
       var selectedIsTileLayer = this.selectionService.CurrentLayer is ITileLayer;

@@ -14,8 +14,16 @@ namespace XtPluginTests
         public void PreviewHereHandsAPreviewJobAtTheClickedSpotWithItsWidth()
         {
             var test = new TestHost();
+            var command = test.Plugin.ViewerContextMenu.PreviewHereCommand;
+            Assert.True(command.CanExecute(null));
+            test.Host.JobDirector.QueueJob(new XtTileSetAcquistionJob { DisplayName = "Acquire" });
+            test.Host.JobDirector.TryStart();
+            Assert.False(command.CanExecute(null));
+            test.Host.JobDirector.SetRunning(false);
+            test.Host.JobDirector.ClearQueue();
+            Assert.True(command.CanExecute(null));
 
-            test.Plugin.ViewerContextMenu.PreviewHereCommand.Execute("0.001;0.002;50 µm");
+            command.Execute("0.001;0.002;50 µm");
 
             var job = Assert.IsType<XtPreviewJob>(Assert.Single(test.Host.JobDirector.PreemptedJobs));
             Assert.Equal(0.001, job.StagePosition.Value.X.Meters, 6);
