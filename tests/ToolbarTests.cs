@@ -28,22 +28,28 @@ namespace XtPluginTests
             Assert.True(toolbar.ImportNavCamCommand.CanExecute(null));
 
             test.Microscope.IsConnected = false;
+            test.Host.Dispatcher.DoEvents();
             Assert.False(toolbar.PreviewCommand.CanExecute(null));
             Assert.False(toolbar.ImportNavCamCommand.CanExecute(null));
             Assert.False(toolbar.CurrentBeamEnabled);
             test.Microscope.IsConnected = true;
+            test.Host.Dispatcher.DoEvents();
             Assert.True(toolbar.PreviewCommand.CanExecute(null));
 
             test.Host.SystemLock.IsLocked = true;
+            test.Host.Dispatcher.DoEvents();
             Assert.False(toolbar.PreviewCommand.CanExecute(null));
             Assert.False(toolbar.CurrentBeamEnabled);
             test.Host.SystemLock.IsLocked = false;
+            test.Host.Dispatcher.DoEvents();
             Assert.True(toolbar.CurrentBeamEnabled);
 
             test.Host.JobDirector.QueueJob(new XtTileSetAcquistionJob { DisplayName = "Acquire" });
+            test.Host.Dispatcher.DoEvents();
             Assert.False(toolbar.PreviewCommand.CanExecute(null));
             Assert.True(toolbar.ImportNavCamCommand.CanExecute(null));
             test.Host.JobDirector.TryStart();
+            test.Host.Dispatcher.DoEvents();
             Assert.False(toolbar.ImportNavCamCommand.CanExecute(null));
 
             Assert.False(new TestHost(new XtMicroscope(), false).Plugin.Toolbar.PreviewCommand.CanExecute(null));

@@ -18,9 +18,11 @@ namespace XtPluginTests
             Assert.True(command.CanExecute(null));
             test.Host.JobDirector.QueueJob(new XtTileSetAcquistionJob { DisplayName = "Acquire" });
             test.Host.JobDirector.TryStart();
+            test.Host.Dispatcher.DoEvents();
             Assert.False(command.CanExecute(null));
             test.Host.JobDirector.SetRunning(false);
             test.Host.JobDirector.ClearQueue();
+            test.Host.Dispatcher.DoEvents();
             Assert.True(command.CanExecute(null));
 
             command.Execute("0.001;0.002;50 µm");
@@ -40,9 +42,11 @@ namespace XtPluginTests
             Assert.Equal(new[] { 2.0, 10, 50, 100, 200, 500, 1000 }, Widths(menu));
 
             test.Microscope.CurrentBeam = BeamType.Ion;
+            test.Host.Dispatcher.DoEvents();
             Assert.Equal(new[] { 10.0, 50, 100, 200, 500 }, Widths(menu));
 
             test.Microscope.GetBeam(BeamType.Ion).HfwLimits = new Limits<Length>(new Length(50, LinearUnit.Micrometers), new Length(0.1, LinearUnit.Millimeters));
+            test.Host.Dispatcher.DoEvents();
             Assert.Equal(new[] { 50.0, 100 }, Widths(menu));
 
             menu.PreviewAvailableHfws[0].PreviewHereCommand.Execute("0.001;0.002;20 µm");

@@ -1,6 +1,7 @@
 // Plain stand-in of the Perseus host (the imaging program that loads the plug-in): its services,
 // built on one console-like reader and writer. It keeps state that a caller can set and read, and
-// writes one line for each thing the plug-in asks of it.
+// writes one line for each thing the plug-in asks of it. Work the plug-in posts to the dispatcher
+// runs when the caller calls Dispatcher.DoEvents(), as the host's message loop does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,7 +34,8 @@ namespace Rendario.Applications.Perseus.Host
             this.Services.Register<IMessageService>(this.MessageService);
             this.Services.Register<IJobDirector>(this.JobDirector);
             this.Services.Register<ISystemLockService>(this.SystemLock);
-            this.Services.Register<IDispatcherService>(new DispatcherService());
+            this.Dispatcher = new DispatcherService();
+            this.Services.Register<IDispatcherService>(this.Dispatcher);
             this.Services.Register<IApplicationService>(this.Application);
             this.Services.Register<ISelectionService>(this.Selection);
             this.Services.Register<ILayersManagerService>(this.Layers);
@@ -52,6 +54,8 @@ namespace Rendario.Applications.Perseus.Host
         public MessageService MessageService { get; private set; }
 
         public JobDirector JobDirector { get; private set; }
+
+        public DispatcherService Dispatcher { get; private set; }
 
         public SystemLockService SystemLock { get; private set; }
 
@@ -194,18 +198,45 @@ namespace Rendario.Applications.Perseus.Host
     }
 
     /// <summary>
-    /// Runs each delegate on the calling thread.
+    /// The host's UI dispatcher: Invoke runs the delegate at once; BeginInvoke queues it, first in
+    /// first out, until DoEvents runs the queue, as the host's UI thread runs posted work after the
+    /// current call has returned.
     /// </summary>
     public class DispatcherService : IDispatcherService
     {
+        private readonly Queue<KeyValuePair<Delegate, object[]>> queue = new Queue<KeyValuePair<Delegate, object[]>>();
+
         public void BeginInvoke(Delegate method, params object[] args)
         {
-            method.DynamicInvoke(args);
+            lock (this.queue)
+            {
+                this.queue.Enqueue(new KeyValuePair<Delegate, object[]>(method, args));
+            }
         }
 
         public void Invoke(Delegate method, params object[] args)
         {
             method.DynamicInvoke(args);
+        }
+
+        /// <summary>
+        /// Runs what is queued, and what gets queued meanwhile, until nothing is left.
+        /// </summary>
+        public void DoEvents()
+        {
+            while (true)
+            {
+                KeyValuePair<Delegate, object[]> item;
+                lock (this.queue)
+                {
+                    if (this.queue.Count == 0)
+                    {
+                        return;
+                    }
+                    item = this.queue.Dequeue();
+                }
+                item.Key.DynamicInvoke(item.Value);
+            }
         }
     }
 }
