@@ -50,13 +50,13 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         }
 
         /// <summary>
-        /// Returns null when there is no manager or it is not connected. BeamType.Value throws if
-        /// BeamType has no value.
+        /// Returns null when there is no manager, it is not connected, or no beam is chosen (a GDI
+        /// acquisition type has none).
         /// </summary>
         private Detector ReadDetectorSettings()
         {
             Detector detector = null;
-            if ((xtMicroscopeManager != null) && (xtMicroscopeManager.IsConnected))
+            if ((xtMicroscopeManager != null) && (xtMicroscopeManager.IsConnected) && (xtAcquisitionParameters.BeamType.HasValue))
             {
                 detector = xtMicroscopeManager.GetDetectorSettings(xtAcquisitionParameters.BeamType.Value, quadDef.QuadIndex);
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using BitMiracle.LibTiff.Classic;
 using Rendario.Applications.Perseus.Common.ViewModels;
@@ -109,6 +110,24 @@ namespace XtPluginTests
             var quad = new XtQuadViewModel(test.Plugin.MicroscopeManager, parameters.Quads[0], parameters);
             quad.DetectorChecked = true;
             Assert.False(quad.DetectorChecked);
+        }
+
+        [Fact]
+        public void QuadsStoreNoDetectorWithoutABeamAndTheirChangesReachTheParameters()
+        {
+            var test = new TestHost();
+            var parameters = new XtAcquisitionParameters { BeamType = BeamType.Electron };
+            var quad1 = new XtQuadViewModel(test.Plugin.MicroscopeManager, parameters.Quads[0], parameters);
+            var quad2 = new XtQuadViewModel(test.Plugin.MicroscopeManager, parameters.Quads[1], parameters);
+
+            parameters.BeamType = null;
+            quad1.DetectorChecked = true;
+            Assert.False(quad1.DetectorChecked);
+
+            var changes = new List<string>();
+            parameters.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
+            quad2.Enabled = true;
+            Assert.Equal(new[] { "Quads" }, changes);
         }
 
         [Fact]

@@ -48,16 +48,46 @@ namespace Rendario.Applications.Perseus.Plugin.XT.Manager
     /// </summary>
     public class QuadDefinition
     {
-        public QuadDefinition(int quadIndex)
+        private readonly Action changed;
+        private bool enabled;
+        private Detector detector;
+
+        /// <summary>
+        /// Calls changed after each real change of Enabled or Detector.
+        /// </summary>
+        public QuadDefinition(int quadIndex, Action changed)
         {
             this.QuadIndex = quadIndex;
+            this.changed = changed;
         }
 
         public int QuadIndex { get; private set; }
 
-        public bool Enabled { get; set; }
+        public bool Enabled
+        {
+            get { return this.enabled; }
+            set
+            {
+                if (this.enabled != value)
+                {
+                    this.enabled = value;
+                    this.changed();
+                }
+            }
+        }
 
-        public Detector Detector { get; set; }
+        public Detector Detector
+        {
+            get { return this.detector; }
+            set
+            {
+                if (!Equals(this.detector, value))
+                {
+                    this.detector = value;
+                    this.changed();
+                }
+            }
+        }
     }
 
     /// <summary>
@@ -118,7 +148,8 @@ namespace Rendario.Applications.Perseus.Plugin.XT.Manager
 
     /// <summary>
     /// How one tile set (or preview) is acquired. A null value means "not set": the microscope's
-    /// own value is used. Each setter raises PropertyChanged with its own name on a real change.
+    /// own value is used. Each setter raises PropertyChanged with its own name on a real change,
+    /// and a quad's Enabled or Detector change raises it as "Quads".
     /// </summary>
     public class XtAcquisitionParameters : INotifyPropertyChanged
     {
@@ -151,7 +182,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.Manager
             var quads = new List<QuadDefinition>();
             for (int i = 0; i < 4; i++)
             {
-                quads.Add(new QuadDefinition(i) { Enabled = i == 0 });
+                quads.Add(new QuadDefinition(i, () => this.OnPropertyChanged("Quads")) { Enabled = i == 0 });
             }
             this.Quads = new ReadOnlyCollection<QuadDefinition>(quads);
         }
@@ -332,11 +363,16 @@ namespace Rendario.Applications.Perseus.Plugin.XT.Manager
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {
                 field = value;
-                PropertyChangedEventHandler handler = this.PropertyChanged;
-                if (handler != null)
-                {
-                    handler(this, new PropertyChangedEventArgs(propertyName));
-                }
+                this.OnPropertyChanged(propertyName);
+            }
+        }
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            PropertyChangedEventHandler handler = this.PropertyChanged;
+            if (handler != null)
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }
