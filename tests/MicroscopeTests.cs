@@ -89,8 +89,8 @@ namespace XtPluginTests
             Assert.Equal("Store Detector", quad.DetectorText);
 
             quad.DetectorChecked = true;
-            Assert.Equal("ETD (Quad 1)", quad.DetectorText);
-            Assert.Equal("ETD", parameters.Quads[0].Detector.Name);
+            Assert.Equal("SE (Quad 1)", quad.DetectorText);
+            Assert.Equal("SE", parameters.Quads[0].Detector.Name);
 
             quad.Enabled = false;
             Assert.False(quad.DetectorChecked);

@@ -404,10 +404,6 @@ namespace Rendario.Applications.Perseus.Plugin.XT.Manager
         /// </summary>
         public AdornedImage CopyImageFromXTUI(object sender, int quad, bool thumbnail)
         {
-            if (quad < 1 || quad > 4)
-            {
-                throw new ArgumentOutOfRangeException("quad");
-            }
             return this.microscope.GrabQuadImage(quad, thumbnail);
         }
 

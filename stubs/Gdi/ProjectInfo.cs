@@ -8,30 +8,14 @@ namespace RENDARIO.Applications.GenericInterface.Version2
     /// </summary>
     public class ProjectInfo
     {
-        private readonly Guid projectGuid;
-        private readonly string projectName;
         private uint rows;
         private uint columns;
 
         /// <summary>Creates project info for a grid of rows by columns tiles.</summary>
         public ProjectInfo(Guid projectGuid, string projectName, uint rows, uint columns)
         {
-            this.projectGuid = projectGuid;
-            this.projectName = projectName;
             this.rows = rows;
             this.columns = columns;
-        }
-
-        /// <summary>Identifies the project across setups.</summary>
-        public Guid ProjectGuid
-        {
-            get { return this.projectGuid; }
-        }
-
-        /// <summary>Display name of the project.</summary>
-        public string ProjectName
-        {
-            get { return this.projectName; }
         }
 
         /// <summary>Number of tile rows.</summary>

@@ -17,7 +17,6 @@ namespace Rendario.Applications.Perseus.Host
     {
         public PerseusHost(TextReader input, TextWriter output)
         {
-            this.Output = output;
             this.Services = new ServiceFactory();
             this.MessageService = new MessageService(input, output);
             this.JobDirector = new JobDirector(output);
@@ -46,8 +45,6 @@ namespace Rendario.Applications.Perseus.Host
             this.Services.Register<ILayerLockService>(this.LayerLocks);
             this.Services.Register<ILicenseManager>(new LicenseManager());
         }
-
-        public TextWriter Output { get; private set; }
 
         public ServiceFactory Services { get; private set; }
 

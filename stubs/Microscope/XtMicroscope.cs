@@ -136,11 +136,7 @@ namespace Rendario.Applications.SAL
                     pixels[row * width + column] = (byte)Math.Max(0, Math.Min(255, 128 + 120 * gain * pattern));
                 }
             }
-            var image = new AdornedImage(width, height, pixels);
-            image.Metadata["Beam"] = this.currentBeam.ToString();
-            image.Metadata["Detector"] = detector;
-            image.Metadata["Hfw"] = beam.Hfw.ToString();
-            return image;
+            return new AdornedImage(width, height, pixels);
         }
 
         /// <summary>
@@ -169,9 +165,7 @@ namespace Rendario.Applications.SAL
                     pixels[row * Width + column] = Math.Sqrt(x * x + y * y) < 0.0125 ? (byte)200 : background;
                 }
             }
-            var image = new AdornedImage(Width, Height, pixels);
-            image.Metadata["Source"] = "NavCam";
-            return image;
+            return new AdornedImage(Width, Height, pixels);
         }
 
         private static void Raise(EventHandler handler, object sender)
@@ -231,8 +225,8 @@ namespace Rendario.Applications.SAL
                 acquisition.Add(new ScanResolution(4096, 4096));
                 this.beamCurrent = new Ampere(1e-10);
                 this.highVoltage = new Volt(5000);
-                this.detectors[0] = "ETD";
-                this.detectors[1] = "TLD";
+                this.detectors[0] = "SE";
+                this.detectors[1] = "BSE";
             }
             else
             {
@@ -244,7 +238,7 @@ namespace Rendario.Applications.SAL
                 this.lineIntegrationLimits = new Limits<int>(1, 100);
                 this.beamCurrent = new Ampere(1e-11);
                 this.highVoltage = new Volt(30000);
-                this.detectors[0] = "ICE";
+                this.detectors[0] = "SI";
             }
             this.LineIntegrationSupported = true;
         }

@@ -40,7 +40,6 @@ namespace Rendario.Applications.Perseus.Plugin.Interfaces
     [Flags]
     public enum LayerPermission
     {
-        None = 0,
         Visible = 1,
         Editable = 2,
         Deletable = 4,

@@ -25,7 +25,6 @@ namespace Rendario.Applications.Perseus.Plugin.Interfaces.Services
 
     public enum ShowMessageImage
     {
-        None,
         Information,
         Question,
         Warning,

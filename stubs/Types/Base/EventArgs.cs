@@ -2,20 +2,12 @@
 namespace Rendario.Applications.Perseus.Base.Types
 {
     /// <summary>
-    /// Event data carrying one value.
+    /// Event data of a change to one value; the value is not kept, as no caller reads it.
     /// </summary>
     public class EventArgs<T> : System.EventArgs
     {
-        private readonly T value;
-
         public EventArgs(T value)
         {
-            this.value = value;
-        }
-
-        public T Value
-        {
-            get { return this.value; }
         }
     }
 }

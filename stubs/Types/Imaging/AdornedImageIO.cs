@@ -1,8 +1,6 @@
 // Stand-in for the maker's Rendario.Imaging.IO library: saving images as TIFF files.
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using BitMiracle.LibTiff.Classic;
 
 namespace Rendario.Imaging.IO
@@ -14,27 +12,11 @@ namespace Rendario.Imaging.IO
     {
         /// <summary>
         /// Writes the image as an uncompressed baseline TIFF, 8-bit grayscale in one strip,
-        /// replacing any file at path. Metadata, when present, goes into the ImageDescription
-        /// tag as "key=value" lines.
+        /// replacing any file at path.
         /// </summary>
         public static void Save(string path, AdornedImage image)
         {
-            if (path == null)
-            {
-                throw new ArgumentNullException("path");
-            }
-
-            if (image == null)
-            {
-                throw new ArgumentNullException("image");
-            }
-
             byte[] pixels = image.Pixels;
-            if (pixels == null)
-            {
-                throw new ObjectDisposedException("image", "The image has been disposed.");
-            }
-
             using (Tiff tiff = Tiff.Open(path, "w"))
             {
                 if (tiff == null)
@@ -55,12 +37,6 @@ namespace Rendario.Imaging.IO
                 tiff.SetField(TiffTag.YRESOLUTION, 1.0);
                 tiff.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.NONE);
 
-                string description = DescribeMetadata(image.Metadata);
-                if (description != null)
-                {
-                    tiff.SetField(TiffTag.IMAGEDESCRIPTION, description);
-                }
-
                 byte[] row = new byte[image.Width];
                 for (int y = 0; y < image.Height; y++)
                 {
@@ -76,30 +52,6 @@ namespace Rendario.Imaging.IO
                     throw new IOException(string.Format("Cannot finish \"{0}\".", path));
                 }
             }
-        }
-
-        /// <summary>
-        /// The metadata as "key=value" lines, or null when there is none.
-        /// </summary>
-        private static string DescribeMetadata(IDictionary<string, string> metadata)
-        {
-            if (metadata == null || metadata.Count == 0)
-            {
-                return null;
-            }
-
-            StringBuilder text = new StringBuilder();
-            foreach (KeyValuePair<string, string> entry in metadata)
-            {
-                if (text.Length > 0)
-                {
-                    text.Append('\n');
-                }
-
-                text.Append(entry.Key).Append('=').Append(entry.Value);
-            }
-
-            return text.ToString();
         }
     }
 }

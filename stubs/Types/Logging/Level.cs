@@ -6,9 +6,6 @@ namespace Rendario.Logging
     /// </summary>
     public enum Level
     {
-        InternalError,
-        Developer2,
-        Warning,
-        Info
+        InternalError
     }
 }

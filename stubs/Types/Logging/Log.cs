@@ -12,7 +12,7 @@ namespace Rendario.Logging
     {
         /// <summary>
         /// Writes "[level] source: message", followed by the exception text when there is one.
-        /// The level is a Level name such as "Developer2".
+        /// The level is a Level name such as "InternalError".
         /// </summary>
         public static void WriteException(string message, string level, string source, Exception exception)
         {

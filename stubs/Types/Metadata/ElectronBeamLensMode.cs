@@ -6,7 +6,6 @@ namespace Rendario.Common.Metadata
     /// </summary>
     public enum ElectronBeamLensMode
     {
-        Field,
-        Quality
+        Field
     }
 }

@@ -18,11 +18,6 @@ namespace Rendario.Common.Quantities
             this.symbol = symbol;
         }
 
-        public double Value
-        {
-            get { return this.value; }
-        }
-
         public override bool Equals(object obj)
         {
             var other = obj as Quantity;

@@ -24,19 +24,6 @@ namespace Rendario.Types
         }
 
         /// <summary>
-        /// The value in the angle's own unit.
-        /// </summary>
-        public double Value
-        {
-            get { return this.value; }
-        }
-
-        public AngleUnit Unit
-        {
-            get { return this.unit; }
-        }
-
-        /// <summary>
         /// The value in radians.
         /// </summary>
         public double RawValue

@@ -23,14 +23,6 @@ namespace Rendario.Types
         }
 
         /// <summary>
-        /// The symbol written after a value: "°" or "rad".
-        /// </summary>
-        public string Symbol
-        {
-            get { return this.symbol; }
-        }
-
-        /// <summary>
         /// Radians in one of this unit, e.g. pi/180 for degrees.
         /// </summary>
         public double FactorToRadians

@@ -48,14 +48,6 @@ namespace Rendario.Types
         }
 
         /// <summary>
-        /// Scales the length, keeping its unit; null stays null.
-        /// </summary>
-        public static Length operator *(double factor, Length length)
-        {
-            return length * factor;
-        }
-
-        /// <summary>
         /// Makes a length in the given unit from a value in meters.
         /// </summary>
         internal static Length FromMeters(double meters, LinearUnit unit)

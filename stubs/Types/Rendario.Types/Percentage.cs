@@ -52,16 +52,6 @@ namespace Rendario.Types
             return Compare(left, right, 1, 1);
         }
 
-        public static bool operator <=(Percentage left, Percentage right)
-        {
-            return Compare(left, right, -1, 0);
-        }
-
-        public static bool operator >=(Percentage left, Percentage right)
-        {
-            return Compare(left, right, 0, 1);
-        }
-
         public override bool Equals(object obj)
         {
             return this == (obj as Percentage);

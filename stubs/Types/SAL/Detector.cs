@@ -18,7 +18,7 @@ namespace Rendario.Applications.SAL
         }
 
         /// <summary>
-        /// The detector's name, e.g. "ETD".
+        /// The detector's name, e.g. "SE".
         /// </summary>
         public string Name
         {
@@ -26,15 +26,7 @@ namespace Rendario.Applications.SAL
         }
 
         /// <summary>
-        /// The zero-based index of the quad the detector belongs to: 0 is quad 1.
-        /// </summary>
-        public int QuadIndex
-        {
-            get { return this.quadIndex; }
-        }
-
-        /// <summary>
-        /// A name for the user, e.g. "ETD (Quad 1)" for quad index 0; "Detector (Quad 1)" when
+        /// A name for the user, e.g. "SE (Quad 1)" for quad index 0; "Detector (Quad 1)" when
         /// there is no name.
         /// </summary>
         public string DisplayName()

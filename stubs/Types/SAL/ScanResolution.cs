@@ -1,5 +1,4 @@
 // Stand-in for the maker's SAL (scanning abstraction layer) library: a scan resolution.
-using System;
 using System.Globalization;
 
 namespace Rendario.Applications.SAL
@@ -14,22 +13,12 @@ namespace Rendario.Applications.SAL
 
         public ScanResolution(int width, int height)
         {
-            if (width < 0)
-            {
-                throw new ArgumentOutOfRangeException("width");
-            }
-
-            if (height < 0)
-            {
-                throw new ArgumentOutOfRangeException("height");
-            }
-
             this.width = width;
             this.height = height;
         }
 
         public ScanResolution(uint width, uint height)
-            : this(ToInt(width, "width"), ToInt(height, "height"))
+            : this((int)width, (int)height)
         {
         }
 
@@ -65,16 +54,6 @@ namespace Rendario.Applications.SAL
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "{0}x{1}", this.width, this.height);
-        }
-
-        private static int ToInt(uint value, string name)
-        {
-            if (value > int.MaxValue)
-            {
-                throw new ArgumentOutOfRangeException(name);
-            }
-
-            return (int)value;
         }
     }
 }

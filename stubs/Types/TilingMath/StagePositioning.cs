@@ -1,5 +1,4 @@
 // Stand-in for the maker's Rendario.Applications.Common.TilingMath library: tile grid geometry.
-using System;
 using Rendario.Types;
 
 namespace Rendario.Applications.Common.TilingMath
@@ -21,41 +20,6 @@ namespace Rendario.Applications.Common.TilingMath
 
         public StagePositioning(PointLength origin, uint columns, uint rows, Length tileWidth, Length tileHeight, Percentage horizontalOverlap, Percentage verticalOverlap)
         {
-            if (origin == null || origin.X == null || origin.Y == null)
-            {
-                throw new ArgumentNullException("origin");
-            }
-
-            if (columns == 0)
-            {
-                throw new ArgumentOutOfRangeException("columns", "A grid needs at least one column.");
-            }
-
-            if (rows == 0)
-            {
-                throw new ArgumentOutOfRangeException("rows", "A grid needs at least one row.");
-            }
-
-            if (tileWidth == null)
-            {
-                throw new ArgumentNullException("tileWidth");
-            }
-
-            if (tileHeight == null)
-            {
-                throw new ArgumentNullException("tileHeight");
-            }
-
-            if (horizontalOverlap == null)
-            {
-                throw new ArgumentNullException("horizontalOverlap");
-            }
-
-            if (verticalOverlap == null)
-            {
-                throw new ArgumentNullException("verticalOverlap");
-            }
-
             this.origin = origin;
             this.columns = columns;
             this.rows = rows;
@@ -71,16 +35,6 @@ namespace Rendario.Applications.Common.TilingMath
         /// </summary>
         public RectangleLength GetRect(uint row, uint column)
         {
-            if (row >= this.rows)
-            {
-                throw new ArgumentOutOfRangeException("row");
-            }
-
-            if (column >= this.columns)
-            {
-                throw new ArgumentOutOfRangeException("column");
-            }
-
             double width = this.tileWidth.RawValue;
             double height = this.tileHeight.RawValue;
             double stepX = Step(width, this.horizontalOverlap);
@@ -104,27 +58,7 @@ namespace Rendario.Applications.Common.TilingMath
         /// </summary>
         public static Length GetTileSize(uint count, Length width, Percentage overlap)
         {
-            if (count == 0)
-            {
-                throw new ArgumentOutOfRangeException("count", "At least one tile is needed.");
-            }
-
-            if (width == null)
-            {
-                throw new ArgumentNullException("width");
-            }
-
-            if (overlap == null)
-            {
-                throw new ArgumentNullException("overlap");
-            }
-
             double tilesSpanned = count - ((count - 1.0) * overlap.RawValue / 100.0);
-            if (tilesSpanned <= 0.0)
-            {
-                throw new ArgumentOutOfRangeException("overlap", "The overlap is too large for this many tiles.");
-            }
-
             return new Length(width.Value / tilesSpanned, width.Unit);
         }
 
