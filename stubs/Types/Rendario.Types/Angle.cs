@@ -4,10 +4,9 @@ using System;
 namespace Rendario.Types
 {
     /// <summary>
-    /// An immutable angle: a value in an angle unit. Angles are equal when they are the same
-    /// angle within a relative 1e-9, whatever their units.
+    /// An immutable angle: a value in an angle unit.
     /// </summary>
-    public class Angle
+    public class Angle : ScalarQuantity
     {
         private readonly double value;
         private readonly AngleUnit unit;
@@ -26,7 +25,7 @@ namespace Rendario.Types
         /// <summary>
         /// The value in radians.
         /// </summary>
-        public double RawValue
+        public override double RawValue
         {
             get { return this.GetValue(AngleUnit.Radians); }
         }
@@ -44,36 +43,6 @@ namespace Rendario.Types
             }
 
             return this.value * this.unit.FactorToRadians / unit.FactorToRadians;
-        }
-
-        public static bool operator ==(Angle left, Angle right)
-        {
-            if (object.ReferenceEquals(left, right))
-            {
-                return true;
-            }
-
-            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
-            {
-                return false;
-            }
-
-            return QuantityMath.AreEqual(left.RawValue, right.RawValue);
-        }
-
-        public static bool operator !=(Angle left, Angle right)
-        {
-            return !(left == right);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return this == (obj as Angle);
-        }
-
-        public override int GetHashCode()
-        {
-            return QuantityMath.HashOf(this.RawValue);
         }
 
         /// <summary>

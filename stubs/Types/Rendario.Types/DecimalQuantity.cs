@@ -42,10 +42,9 @@ namespace Rendario.Types
     }
 
     /// <summary>
-    /// An immutable value in a decimal unit. Values are equal when they are the same amount
-    /// within a relative 1e-9, whatever their units; ordering with a null operand is false.
+    /// An immutable value in a decimal unit.
     /// </summary>
-    public abstract class DecimalQuantity<TSelf, TUnit>
+    public abstract class DecimalQuantity<TSelf, TUnit> : ScalarQuantity
         where TSelf : DecimalQuantity<TSelf, TUnit>
         where TUnit : DecimalUnit
     {
@@ -79,7 +78,7 @@ namespace Rendario.Types
         /// <summary>
         /// The value in the base unit (metres, seconds).
         /// </summary>
-        public double RawValue
+        public override double RawValue
         {
             get { return QuantityMath.ScaleByPowerOfTen(this.value, this.unit.Exponent); }
         }
@@ -92,46 +91,6 @@ namespace Rendario.Types
             }
 
             return QuantityMath.ScaleByPowerOfTen(this.value, this.unit.Exponent - unit.Exponent);
-        }
-
-        public static bool operator ==(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
-        {
-            if (object.ReferenceEquals(left, right))
-            {
-                return true;
-            }
-
-            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
-            {
-                return false;
-            }
-
-            return QuantityMath.AreEqual(left.RawValue, right.RawValue);
-        }
-
-        public static bool operator !=(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
-        {
-            return !(left == right);
-        }
-
-        public static bool operator <(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
-        {
-            return Compare(left, right, -1, -1);
-        }
-
-        public static bool operator >(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
-        {
-            return Compare(left, right, 1, 1);
-        }
-
-        public static bool operator <=(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
-        {
-            return Compare(left, right, -1, 0);
-        }
-
-        public static bool operator >=(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right)
-        {
-            return Compare(left, right, 0, 1);
         }
 
         /// <summary>
@@ -160,16 +119,6 @@ namespace Rendario.Types
             return left.Create(left.value - right.GetValue(left.unit), left.unit);
         }
 
-        public override bool Equals(object obj)
-        {
-            return this == (obj as DecimalQuantity<TSelf, TUnit>);
-        }
-
-        public override int GetHashCode()
-        {
-            return QuantityMath.HashOf(this.RawValue);
-        }
-
         /// <summary>
         /// The value and unit in the invariant culture, e.g. "100 µm".
         /// </summary>
@@ -191,15 +140,5 @@ namespace Rendario.Types
         /// </summary>
         protected abstract TSelf Create(double value, TUnit unit);
 
-        private static bool Compare(DecimalQuantity<TSelf, TUnit> left, DecimalQuantity<TSelf, TUnit> right, int lowest, int highest)
-        {
-            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
-            {
-                return false;
-            }
-
-            int order = QuantityMath.Compare(left.RawValue, right.RawValue);
-            return order >= lowest && order <= highest;
-        }
     }
 }

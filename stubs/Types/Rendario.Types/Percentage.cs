@@ -2,10 +2,9 @@
 namespace Rendario.Types
 {
     /// <summary>
-    /// An immutable percentage, such as 10 for 10 %. Equality uses a relative 1e-9 tolerance;
-    /// ordering with a null operand is false.
+    /// An immutable percentage, such as 10 for 10 %.
     /// </summary>
-    public class Percentage
+    public class Percentage : ScalarQuantity
     {
         private readonly double value;
 
@@ -17,49 +16,9 @@ namespace Rendario.Types
         /// <summary>
         /// The value in percent: 10 for 10 %.
         /// </summary>
-        public double RawValue
+        public override double RawValue
         {
             get { return this.value; }
-        }
-
-        public static bool operator ==(Percentage left, Percentage right)
-        {
-            if (object.ReferenceEquals(left, right))
-            {
-                return true;
-            }
-
-            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
-            {
-                return false;
-            }
-
-            return QuantityMath.AreEqual(left.value, right.value);
-        }
-
-        public static bool operator !=(Percentage left, Percentage right)
-        {
-            return !(left == right);
-        }
-
-        public static bool operator <(Percentage left, Percentage right)
-        {
-            return Compare(left, right, -1, -1);
-        }
-
-        public static bool operator >(Percentage left, Percentage right)
-        {
-            return Compare(left, right, 1, 1);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return this == (obj as Percentage);
-        }
-
-        public override int GetHashCode()
-        {
-            return QuantityMath.HashOf(this.value);
         }
 
         /// <summary>
@@ -68,17 +27,6 @@ namespace Rendario.Types
         public override string ToString()
         {
             return QuantityMath.Format(this.value, null) + " %";
-        }
-
-        private static bool Compare(Percentage left, Percentage right, int lowest, int highest)
-        {
-            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
-            {
-                return false;
-            }
-
-            int order = QuantityMath.Compare(left.value, right.value);
-            return order >= lowest && order <= highest;
         }
     }
 }
