@@ -512,7 +512,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 									(desc.AcquisitionType == AcquisitionType.GDI && desc.AssemblyPath == acquisitionParameters.GdiParameters.AssemblyPath)
 								)
 							{
-								SelectedAcquisitionTypeIndex = availableAcquisitionTypes.IndexOf(desc);
+								selectedAcquisitionTypeIndex = availableAcquisitionTypes.IndexOf(desc);
 								break;
 							}
 						}
