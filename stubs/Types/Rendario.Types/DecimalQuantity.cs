@@ -39,6 +39,24 @@ namespace Rendario.Types
         {
             return this.symbol;
         }
+
+        /// <summary>
+        /// The unit among units with the given symbol ("u" is accepted for "µ"); null when
+        /// none matches.
+        /// </summary>
+        protected static TUnit Find<TUnit>(string symbol, params TUnit[] units)
+            where TUnit : DecimalUnit
+        {
+            foreach (TUnit unit in units)
+            {
+                if (unit.symbol == symbol || unit.symbol.Replace('\u00B5', 'u') == symbol)
+                {
+                    return unit;
+                }
+            }
+
+            return null;
+        }
     }
 
     /// <summary>

@@ -18,20 +18,7 @@ namespace Rendario.Types
         /// </summary>
         internal static LinearUnit FromSymbol(string symbol)
         {
-            switch (symbol)
-            {
-                case "nm":
-                    return Nanometers;
-                case "\u00B5m":
-                case "um":
-                    return Micrometers;
-                case "mm":
-                    return Millimeters;
-                case "m":
-                    return Meters;
-                default:
-                    return null;
-            }
+            return Find(symbol, Nanometers, Micrometers, Millimeters, Meters);
         }
     }
 }

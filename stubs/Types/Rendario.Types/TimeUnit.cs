@@ -18,20 +18,7 @@ namespace Rendario.Types
         /// </summary>
         internal static TimeUnit FromSymbol(string symbol)
         {
-            switch (symbol)
-            {
-                case "ns":
-                    return NanoSeconds;
-                case "\u00B5s":
-                case "us":
-                    return MicroSeconds;
-                case "ms":
-                    return MilliSeconds;
-                case "s":
-                    return Seconds;
-                default:
-                    return null;
-            }
+            return Find(symbol, NanoSeconds, MicroSeconds, MilliSeconds, Seconds);
         }
     }
 }
