@@ -115,9 +115,10 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
         // Scan rotation checks need a fully acquired grid of at least 2 by 2 tiles; a 1-row or
         // 1-column grid never reaches the check.
+        bool scanRotationPossible = false;
         if ((microscopeConnected) && (isServiceValid) && (current.AllTilesAreAcquired) && (current.Rows >= 2) && (current.Columns >= 2))
         {
-              CheckScanRotationPossible(current);
+              scanRotationPossible = CheckScanRotationPossible(current);
         }
 
         // check if commands are applicable for multiple selected layers
@@ -133,7 +134,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         // This command is always enabled here; the menu gates it through
         // IsScanRotationAlignmentAvailable instead.
         SetScanRotationAlignmentCommand.SetCanExecute(true);
-        IsScanRotationAlignmentAvailable = CheckScanRotationAvailable(current);
+        IsScanRotationAlignmentAvailable = scanRotationPossible && CheckScanRotationAvailable(current);
         ApplyGridSettingsToMicroscopeCommand.SetCanExecute(microscopeConnected && isServiceValid && permissionsAllowed);
         // current is only dereferenced when isServiceValid is true, which already implies a
         // non-null tile layer. The command is disabled once any tile has been acquired.

@@ -127,7 +127,8 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
             availableBeams = new List<BeamType>() { BeamType.SEMColumn }.AsReadOnly();
          }
 
-         CurrentBeam = AvailableBeams[0];
+         // A connected microscope keeps its current beam; otherwise the first listed beam is shown.
+         CurrentBeam = ((IMicroscopeManager)xtMicroscopeManager).IsConnected ? xtMicroscopeManager.CurrentBeamType : AvailableBeams[0];
          // A beam choice is shown only when there is more than one beam to choose from.
          CurrentBeamEnabled = AvailableBeams.Count > 1;
          CurrentBeamVisible = AvailableBeams.Count > 1;

@@ -33,8 +33,8 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       this.xtAppSettings = xtAppSettings;
       imageDataService = factory.GetService<IImageDataService>();
 
-      // The manager may be null, which leaves navigation camera options disabled.
-      // StageAlignmentValue and ClearStageAlignmentValueCommand still dereference it.
+      // The manager may be null, which leaves navigation camera options disabled and shows no
+      // stage alignment.
       var isEnabled = false;
       if (xtMicroscopeManager != null)
       {
@@ -112,7 +112,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     {
       get
       {
-        var offset = xtMicroscopeManager.GetStageRotationCalibrationOffset(xtMicroscopeManager.CurrentBeamType);
+        var offset = xtMicroscopeManager != null ? xtMicroscopeManager.GetStageRotationCalibrationOffset(xtMicroscopeManager.CurrentBeamType) : AngleType.Empty;
         // An empty offset means no alignment was stored and is shown as an empty text. Otherwise
         // degrees are formatted in the invariant culture, so the decimal separator is always '.'.
         if (offset == AngleType.Empty)
@@ -139,7 +139,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
           // CanExecute is set only when the command is first created. After that only
           // ClearStageAlignmentValue updates it.
-          var offset = xtMicroscopeManager.GetStageRotationCalibrationOffset(xtMicroscopeManager.CurrentBeamType);
+          var offset = xtMicroscopeManager != null ? xtMicroscopeManager.GetStageRotationCalibrationOffset(xtMicroscopeManager.CurrentBeamType) : AngleType.Empty;
           clearStageAlignmentValueCommand.SetCanExecute(offset != AngleType.Empty);
         }
 

@@ -43,10 +43,14 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
         private void xtAcquisitionParameters_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // When the beam type changes on an enabled quad the detector is read again, but the
-            // result is not stored in quadDef.
-            if (e.PropertyName == "BeamType" && Enabled)
-                ReadDetectorSettings();
+            // When the beam type changes on an enabled quad with a stored detector, the detector
+            // of the new beam is read and stored in its place.
+            if (e.PropertyName == "BeamType" && Enabled && DetectorChecked)
+            {
+                quadDef.Detector = ReadDetectorSettings();
+                OnPropertyChanged("DetectorChecked");
+                OnPropertyChanged("DetectorText");
+            }
         }
 
         /// <summary>

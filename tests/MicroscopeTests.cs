@@ -92,6 +92,9 @@ namespace XtPluginTests
             Assert.Equal("SE (Quad 1)", quad.DetectorText);
             Assert.Equal("SE", parameters.Quads[0].Detector.Name);
 
+            parameters.BeamType = BeamType.Ion;
+            Assert.Equal("SI (Quad 1)", quad.DetectorText);
+
             quad.Enabled = false;
             Assert.False(quad.DetectorChecked);
             Assert.Equal("Store Detector", quad.DetectorText);

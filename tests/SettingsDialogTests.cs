@@ -139,6 +139,10 @@ namespace XtPluginTests
             Assert.Equal(string.Empty, options.StageAlignmentValue);
             Assert.False(options.ClearStageAlignmentValueCommand.CanExecute(null));
             Assert.Equal(Angle.Empty, manager.GetStageRotationCalibrationOffset(BeamType.Electron));
+
+            var withoutMicroscope = new XtOptionsViewModel(null, test.Plugin.AppSettings, test.Host.Services);
+            Assert.Equal(string.Empty, withoutMicroscope.StageAlignmentValue);
+            Assert.False(withoutMicroscope.ClearStageAlignmentValueCommand.CanExecute(null));
         }
 
         private static XtAcquisitionParameters Preview(XtAppSettings settings, BeamType beamType)

@@ -73,6 +73,10 @@ namespace XtPluginTests
             test.Microscope.IsConnected = false;
             toolbar.CurrentBeam = BeamType.Ion;
             Assert.Equal(BeamType.Electron, test.Microscope.CurrentBeam);
+
+            var onIon = new XtMicroscope { CurrentBeam = BeamType.Ion };
+            Assert.Equal(BeamType.Ion, new TestHost(onIon, true).Plugin.Toolbar.CurrentBeam);
+            Assert.Equal(BeamType.Ion, onIon.CurrentBeam);
         }
 
         [Fact]
