@@ -90,7 +90,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         private BitmapSource ReadImage(string fullPath)
         {
             // Decodes with the TIFF decoder, so it depends on AdornedImageIO.Save writing TIFF.
-            var decoder = new TiffBitmapDecoder(new Uri(fullPath), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+            var decoder = new TiffBitmapDecoder(new Uri(fullPath), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             // The thumbnail is scaled to 200 pixels wide with the aspect ratio kept; for example a
             // 1024-pixel frame uses scale 0.1953.
             var scale = (double)(200) / decoder.Frames[0].PixelWidth;

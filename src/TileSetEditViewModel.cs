@@ -612,9 +612,9 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 			CanEditDwellTime = CanEditAcquisitionParameters;
 			CanEditNumberOfFrames = CanEditAcquisitionParameters && MultipleFramesSupported;
 
-			// Reads Quad2 to Quad4 without null checks, so PopulateQuads must have run before this
-			// is called; the constructor keeps that order. Quad1 is not counted as a linked layer.
-			bool hasNoLinkedLayers = !Quad2ViewModel.Enabled && !Quad3ViewModel.Enabled && !Quad4ViewModel.Enabled;
+			// PopulateQuads must have run before this is called; the constructor keeps that order.
+			// Without parameters there are no quads. Quad1 is not counted as a linked layer.
+			bool hasNoLinkedLayers = Quad2ViewModel == null || (!Quad2ViewModel.Enabled && !Quad3ViewModel.Enabled && !Quad4ViewModel.Enabled);
 			if(!hasNoLinkedLayers)
 			{ AutoContrastBrightnessEnabled = false; }
 

@@ -541,14 +541,6 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
       void XtAcquisitionParameters_PropertyChanged(object sender, PropertyChangedEventArgs e)
       {
-         if (e.PropertyName == "ScanResolution")
-         {
-            OnPropertyChanged("Use16bitEnabled");
-            // Switching to a square resolution forces 8-bit output. A non-square resolution leaves
-            // the bit depth unchanged.
-            Use16bit &= !XtAcquisitionParameters.ScanResolution.IsBigSnapshot();
-         }
-
          if (e.PropertyName == "ScanResolution" && AvailableResolutions != null )
          {
             if (XtAcquisitionParameters.ScanResolution == null)
@@ -574,6 +566,15 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
                   }
                }
             }
+         }
+
+         // Raised after the tile pixel size above is written, which Use16bitEnabled reads.
+         if (e.PropertyName == "ScanResolution")
+         {
+            OnPropertyChanged("Use16bitEnabled");
+            // Switching to a square resolution forces 8-bit output. A non-square resolution leaves
+            // the bit depth unchanged.
+            Use16bit &= !XtAcquisitionParameters.ScanResolution.IsBigSnapshot();
          }
       }
 
