@@ -33,10 +33,9 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
             GdiConfigurationIsVisible = false;
 
             var applicationService = serviceFactory.GetService<IApplicationService>();
-            CanGetImageFromXTUI = (applicationService.CurrentProject != null);
-            // The handler only tracks whether a project is open; UpdateState also folds in the
-            // system lock, so whichever runs last decides the value.
-            applicationService.CurrentProjectChanged += (sender, args) => { CanGetImageFromXTUI = (applicationService.CurrentProject != null); };
+            CanGetImageFromXTUI = (applicationService.CurrentProject != null) && !systemLockService.IsLocked;
+            // Like UpdateState, the handler also folds in the system lock.
+            applicationService.CurrentProjectChanged += (sender, args) => { CanGetImageFromXTUI = (applicationService.CurrentProject != null) && !systemLockService.IsLocked; };
         }
 
         /// <summary>

@@ -120,7 +120,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       var tileLayer = this.selectionService.CurrentLayer as ITileLayer;
 
       this.PreviewHereCommand.SetCanExecute(isConnectedAndReady);
-      this.PreviewWithHFWEnabled = isConnectedAndReady;
+      this.PreviewWithHFWEnabled = isConnectedAndReady && this.PreviewHereWithHfwEnabled;
       this.PreviewCornersCommand.SetCanExecute(canServe);
       this.PreviewEdgesCommand.SetCanExecute(canServe);
       // Tile preview needs at least one selected tile; a count of zero leaves it disabled.
@@ -706,7 +706,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       /// <summary>
       /// Produces "x;y;hfw", the layout that Parse reads back.
       /// </summary>
-      public string ToString()
+      public override string ToString()
       {
         return string.Format(
           "{0};{1};{2}",

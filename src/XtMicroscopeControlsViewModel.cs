@@ -191,10 +191,9 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
           if (!scanResolution.Equals(xtMicroscopeManager.GetScanResolution(CurrentBeamType)))
           {
             // The write runs on a pool thread so the UI does not wait on the instrument. The
-            // lambda reads the field and CurrentBeamType when it runs, so a later edit or beam
-            // switch can change what is sent. The Dwell, LineIntegration, ScanInterlacing and
-            // NumberOfFrames setters capture value instead.
-            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetScanResolution(CurrentBeamType, scanResolution));
+            // value and the beam are captured when queued, as in the other setters, so a later
+            // edit or beam switch cannot change what is sent.
+            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetScanResolution((BeamType)param, value), CurrentBeamType);
           }
 
           OnPropertyChanged("ScanResolution");
@@ -239,7 +238,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
           dwell = value;
           if (!dwell.Equals(xtMicroscopeManager.GetDwellTime(CurrentBeamType)))
           {
-            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetDwellTime(CurrentBeamType, value));
+            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetDwellTime((BeamType)param, value), CurrentBeamType);
           }
           OnPropertyChanged("Dwell");
         }
@@ -303,7 +302,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
           lineIntegration = value;
           if (!lineIntegration.Equals(xtMicroscopeManager.GetLineIntegration(CurrentBeamType)))
           {
-            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetLineIntegration(CurrentBeamType, value));
+            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetLineIntegration((BeamType)param, value), CurrentBeamType);
           }
           OnPropertyChanged("LineIntegration");
         }
@@ -366,7 +365,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
           scanInterlacing = value;
           if (!scanInterlacing.Equals(xtMicroscopeManager.GetScanInterlacing(CurrentBeamType)))
           {
-            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetScanInterlacing(CurrentBeamType, value));
+            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetScanInterlacing((BeamType)param, value), CurrentBeamType);
           }
 
           OnPropertyChanged("ScanInterlacing");
@@ -460,7 +459,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
           numberOfFrames = value;
           if (!numberOfFrames.Equals(xtMicroscopeManager.GetNumberOfFrames(CurrentBeamType)))
           {
-            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetNumberOfFrames(CurrentBeamType, value));
+            ThreadPool.QueueUserWorkItem(param => xtMicroscopeManager.SetNumberOfFrames((BeamType)param, value), CurrentBeamType);
           }
 
           OnPropertyChanged("NumberOfFrames");
