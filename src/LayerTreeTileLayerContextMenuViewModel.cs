@@ -248,7 +248,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     public RelayCommand SetScanRotationAlignmentCommand { get { return setScanRotationAlignmentCommand ?? (setScanRotationAlignmentCommand = new RelayCommand(param => SetScanRotationAlignment())); } }
 
     /// <summary>
-    /// SetScaneRotationAlignmentCommand is enabled/disabled based on this property
+    /// SetScanRotationAlignmentCommand is enabled/disabled based on this property
     /// </summary>
     public bool IsScanRotationAlignmentAvailable
     {
@@ -371,7 +371,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     /// <summary>
     /// Used to check whether the tile layer can be queued
     /// </summary>
-    /// <param name="layer">layer to check for queectability</param>
+    /// <param name="layer">layer to check for queueability</param>
     /// <returns>returns whether the layer can be queued</returns>
     public bool CanBeQueued(ITileLayer layer)
     {
@@ -390,7 +390,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     {
       // Matches jobs by layer Guid, so a layer already queued once is never queued again while its
       // job stays in the list.
-      bool inQueued = false;
+      bool isQueued = false;
 
       // find all jobs of the correct type
       foreach (var job in jobDirector.QueuedJobs) 
@@ -398,12 +398,12 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         // only worry about XtTileSetAcquisitionJobs
         if (job is XtTileSetAcquistionJob && ((XtTileSetAcquistionJob)job).TileLayerGuid == layer.Guid)
         {
-          inQueued = true;
+          isQueued = true;
           break;
         }
       }
 
-      return inQueued;
+      return isQueued;
     }
     #endregion
   }

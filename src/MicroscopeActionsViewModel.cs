@@ -105,14 +105,14 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     #region Event Handlers
 
     /// <summary>
-    /// Update the state of the viewModel when certian events
+    /// Update the state of the viewModel when certain events
     /// are raised
     /// </summary>
     /// <param name="sender">Who raised the event</param>
     /// <param name="e">Event parameters</param>
     private void EventHandlerUpdateState(object sender, EventArgs e)
     {
-        // encapsulate the command updating to put onto thread with w
+        // encapsulate the command updating to put onto thread with the
         // right dispatcher
       dispatcherService.BeginInvoke(new Action(UpdateState));
     }    

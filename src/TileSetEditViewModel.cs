@@ -460,7 +460,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 			{
 				if (selectedAcquisitionTypeIndex != value)
 				{
-					SetAcquisitonType(value);
+					SetAcquisitionType(value);
 				}
 			}
 		}
@@ -470,7 +470,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 		/// earlier setup result is discarded. BeamType is set before AcquisitionType, so the beam
 		/// change is handled before the type change.
 		/// </summary>
-		private void SetAcquisitonType(int value)
+		private void SetAcquisitionType(int value)
 		{
 			selectedAcquisitionTypeIndex = value;
 			if (AcquisitionParameters != null && selectedAcquisitionTypeIndex >= 0)
@@ -2384,13 +2384,13 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 			string message = string.Format("The acquisition type, {0}, is not available on this microscope.  Would you like to resolve?", name);
 			if (messageService.ShowMessage(message, "Unsupported Acquisition Type", ShowMessageButtons.YesNo, ShowMessageImage.Question) == ShowMessageResult.Yes)
 			{
-				SetAcquisitonType(0);
+				SetAcquisitionType(0);
 				Debounce();
 			}
 		}
 		#endregion
 
-		#region HFW Visiblity
+		#region HFW Visibility
 		private bool hfwIsVisible;
 		public bool HfwIsVisible
 		{

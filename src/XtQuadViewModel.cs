@@ -67,11 +67,11 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
             return detector;
         }
 
-        private const string detctorTextDefault = "Store Detector";
+        private const string detectorTextDefault = "Store Detector";
 
         public string DetectorText 
         { 
-            get { return (quadDef != null && quadDef.Detector != null) ? quadDef.Detector.DisplayName() : detctorTextDefault; } 
+            get { return (quadDef != null && quadDef.Detector != null) ? quadDef.Detector.DisplayName() : detectorTextDefault; } 
         }
 
         public bool DetectorChecked
