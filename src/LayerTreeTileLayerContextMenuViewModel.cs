@@ -104,9 +104,9 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     {
       try
       {
-        // Despite the name, this is true only when the microscope is connected, the system is
-        // unlocked and no job is running.
-        bool microscopeConnected = microscopeManager.IsConnected && !systemLockService.IsLocked &&
+        // True only when the microscope is connected, the system is unlocked and no job is
+        // running.
+        bool isConnectedAndReady = microscopeManager.IsConnected && !systemLockService.IsLocked &&
                                    jobDirector.State == JobState.Inactive;
         bool isCurrentLayerATileLayer = selectionService.CurrentLayer is ITileLayer;
         var current = selectionService.CurrentLayer as ITileLayer;
@@ -116,7 +116,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         // Scan rotation checks need a fully acquired grid of at least 2 by 2 tiles; a 1-row or
         // 1-column grid never reaches the check.
         bool scanRotationPossible = false;
-        if ((microscopeConnected) && (isServiceValid) && (current.AllTilesAreAcquired) && (current.Rows >= 2) && (current.Columns >= 2))
+        if ((isConnectedAndReady) && (isServiceValid) && (current.AllTilesAreAcquired) && (current.Rows >= 2) && (current.Columns >= 2))
         {
               scanRotationPossible = CheckScanRotationPossible(current);
         }
@@ -135,10 +135,10 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         // IsScanRotationAlignmentAvailable instead.
         SetScanRotationAlignmentCommand.SetCanExecute(true);
         IsScanRotationAlignmentAvailable = scanRotationPossible && CheckScanRotationAvailable(current);
-        ApplyGridSettingsToMicroscopeCommand.SetCanExecute(microscopeConnected && isServiceValid && permissionsAllowed);
+        ApplyGridSettingsToMicroscopeCommand.SetCanExecute(isConnectedAndReady && isServiceValid && permissionsAllowed);
         // current is only dereferenced when isServiceValid is true, which already implies a
         // non-null tile layer. The command is disabled once any tile has been acquired.
-        ApplyMicroscopeSettingsToGridCommand.SetCanExecute(microscopeConnected && isServiceValid && !current.HasAcquiredTiles && permissionsAllowed);
+        ApplyMicroscopeSettingsToGridCommand.SetCanExecute(isConnectedAndReady && isServiceValid && !current.HasAcquiredTiles && permissionsAllowed);
         // CanEnqueue inspects every selected layer, so this can be true for a multi-selection even
         // when the current layer alone would not qualify.
         EnqueueCommand.SetCanExecute(CanEnqueue() && permissionsAllowed);

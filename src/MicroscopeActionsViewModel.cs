@@ -36,7 +36,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     /// </summary>
     private RelayCommand previewCommand;
 
-    public MicroscopeActionsViewModel(IServiceFactory services, IXtMicroscopeManager mm, INavCamManager navCamManager, XtAppSettings appSettings)
+    public MicroscopeActionsViewModel(IServiceFactory services, IXtMicroscopeManager microscopeManager, INavCamManager navCamManager, XtAppSettings appSettings)
     {
       this.appSettings = appSettings;
       this.jobDirector = services.GetService<IJobDirector>();
@@ -46,7 +46,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       this.dispatcherService = services.GetService<IDispatcherService>();
       this.applicationService = services.GetService<IApplicationService>();
 
-      xtMicroscopeManager = mm;
+      xtMicroscopeManager = microscopeManager;
       // A null navCamManager means the NavCam is unsupported; the import command then stays
       // disabled and ImportNavCam throws.
       if (navCamManager != null)

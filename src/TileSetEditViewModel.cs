@@ -1865,11 +1865,11 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 		/// <summary>
 		/// Matches by name, case-sensitive.
 		/// </summary>
-		private bool FindGdi(string p)
+		private bool FindGdi(string name)
 		{
 			foreach(GdiEntry entry in xtAppSettings.GdiEntries)
 			{
-				if (entry.Name.Equals(p))
+				if (entry.Name.Equals(name))
 				{ return true; }
 			}
 
@@ -2512,7 +2512,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 				IDetectorReadyResult result = setupActivity.IsDetectorReady();
 				if (result.DetectorReadyState != DetectorReadyState.NotReadyWontAllowRun)
 				{
-					workDlg = messageService.ShowWorkingDialog("GDI Setup", "Waiting for GDI setup to complete...", true, XtTileSetControlViewModel_WorkingCanceled);
+					workDlg = messageService.ShowWorkingDialog("GDI Setup", "Waiting for GDI setup to complete...", true, workDlg_WorkingCanceled);
 					System.Threading.ThreadPool.QueueUserWorkItem(GdiSetupThread, setupActivity);
 				}
 				else if (result.DetectorReadyState == DetectorReadyState.NotReadyAllowRun)
@@ -2534,7 +2534,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 		/// <summary>
 		/// Cancel asks the running activity to stop; the result still arrives through GdiSetupDone.
 		/// </summary>
-		void XtTileSetControlViewModel_WorkingCanceled(object sender, EventArgs e)
+		void workDlg_WorkingCanceled(object sender, EventArgs e)
 		{
 			try
 			{

@@ -116,8 +116,8 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
       #region Constructors
 
-      public ToolbarViewModel(IServiceFactory services, IXtMicroscopeManager mm, INavCamManager navCamManager, XtAppSettings appSettings)
-         : base(services, mm, navCamManager, appSettings)
+      public ToolbarViewModel(IServiceFactory services, IXtMicroscopeManager microscopeManager, INavCamManager navCamManager, XtAppSettings appSettings)
+         : base(services, microscopeManager, navCamManager, appSettings)
       {
          AvailableBeams = xtMicroscopeManager.AvailableBeams;
          // With no beams reported, falls back to an SEM-only list so that indexing the first entry
@@ -145,11 +145,11 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
          base.UpdateState();
          try
          {
-            bool isMicOn = ((IMicroscopeManager)xtMicroscopeManager).IsConnected;
+            bool isMicroscopeConnected = ((IMicroscopeManager)xtMicroscopeManager).IsConnected;
             bool isLocked = systemLockService.IsLocked;
 
             // Beam switching also requires a connected microscope and no system lock.
-            CurrentBeamEnabled = isMicOn && !isLocked && AvailableBeams != null && AvailableBeams.Count > 1;
+            CurrentBeamEnabled = isMicroscopeConnected && !isLocked && AvailableBeams != null && AvailableBeams.Count > 1;
 
          }
          catch (Exception ex)

@@ -255,8 +255,8 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
     {
       try
       {
-        var selectedTile = this.CreatePreviewTileJob();
-        this.jobDirector.PreemptJob(selectedTile);
+        var job = this.CreatePreviewTileJob();
+        this.jobDirector.PreemptJob(job);
       }
       catch (System.Exception ex)
       {
@@ -301,13 +301,12 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         return null;
       }
 
-      var selectedTile = new XtPreviewTileJob
+      return new XtPreviewTileJob
       {
         TileLayerGuid = tileLayer.Guid,
         Tiles = tileList,
         DisplayName = "Preview " + tileLayer.DisplayName
       };
-      return selectedTile;
     }
 
     /// <summary>
@@ -412,13 +411,12 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       // bottom right
       tiles.Add(new System.Drawing.Point(maxCols, maxRows));
 
-      var selectedTile = new XtPreviewTileJob
+      return new XtPreviewTileJob
       {
         TileLayerGuid = tileLayer.Guid,
         Tiles = tiles,
         DisplayName = "Preview " + tileLayer.DisplayName
       };
-      return selectedTile;
     }
 
     private void PreviewEdges()
@@ -468,13 +466,12 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       // bottom  middle
       tiles.Add(new System.Drawing.Point(middleCol, maxRows));
 
-      var selectedTile = new XtPreviewTileJob
+      return new XtPreviewTileJob
       {
         TileLayerGuid = tileLayer.Guid,
         Tiles = tiles,
         DisplayName = "Preview " + tileLayer.DisplayName
       };
-      return selectedTile;
     }
 
     public IList<PreviewHereOptionViewModel> PreviewAvailableHfws

@@ -17,9 +17,9 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         public static void EnsurePreviewSettingsExist(XtAppSettings xtAppSettings)
         {
             XtAcquisitionParameters ionPreview = null;
-            foreach (var quality in xtAppSettings.PreviewSettings)
-                if (quality.BeamType == BeamType.Ion)
-                { ionPreview = quality; break; }
+            foreach (var settings in xtAppSettings.PreviewSettings)
+                if (settings.BeamType == BeamType.Ion)
+                { ionPreview = settings; break; }
             if (ionPreview == null)
             {
                 ionPreview = new XtAcquisitionParameters { BeamType = BeamType.Ion, ScanResolution = new ScanResolution(1024, 884), DwellTime = new Dwell("500 ns") };
@@ -27,9 +27,9 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
             }
 
             XtAcquisitionParameters electronPreview = null;
-            foreach (var quality in xtAppSettings.PreviewSettings)
-                if (quality.BeamType == BeamType.Electron)
-                { electronPreview = quality; break; }
+            foreach (var settings in xtAppSettings.PreviewSettings)
+                if (settings.BeamType == BeamType.Electron)
+                { electronPreview = settings; break; }
             if (electronPreview == null)
             {
                 electronPreview = new XtAcquisitionParameters { BeamType = BeamType.Electron, ScanResolution = new ScanResolution(1024, 884), DwellTime = new Dwell("500 ns") };
@@ -43,15 +43,15 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
             // Takes the first entry for each beam. If EnsurePreviewSettingsExist has not run, the
             // value passed on can be null.
-            foreach (var quality in xtAppSettings.PreviewSettings)
-                if (quality.BeamType == BeamType.Ion)
-                { ionPreview = quality; break; }
+            foreach (var settings in xtAppSettings.PreviewSettings)
+                if (settings.BeamType == BeamType.Ion)
+                { ionPreview = settings; break; }
             IonBeamSettings = new XtImageGrabSettingsViewModel(ionPreview);
 
             XtAcquisitionParameters electronPreview = null;
-            foreach (var quality in xtAppSettings.PreviewSettings)
-                if (quality.BeamType == BeamType.Electron)
-                { electronPreview = quality; break; }
+            foreach (var settings in xtAppSettings.PreviewSettings)
+                if (settings.BeamType == BeamType.Electron)
+                { electronPreview = settings; break; }
             ElectronBeamSettings = new XtImageGrabSettingsViewModel(electronPreview);
 
             // Resolutions are set and editing is turned on only for beams the microscope reports
