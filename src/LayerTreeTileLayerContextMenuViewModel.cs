@@ -200,7 +200,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
         // The stitching offset is converted to the application type and then back to the base type
         // before it is stored.
         var currentStitchOffset = serviceFactory.GetService<IStitchingService>().GetOffset(currentLayer).ToRendarioType();
-        ((XtMicroscopeManager)microscopeManager).SetStageRotationCalibrationOffset(beamType, currentStitchOffset.ToBase());
+        microscopeManager.SetStageRotationCalibrationOffset(beamType, currentStitchOffset.ToBase());
       }
     }
 
@@ -314,7 +314,6 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
       var newJob = new XtTileSetAcquistionJob();
       newJob.TileLayerGuid = tileLayer.Guid;
       newJob.DisplayName = string.Format("Acquire {0}", tileLayer.DisplayName);
-      long dataSpaceNeeded = 0;
 
       // Get the amount of layer data needed.  Note, the layer data space needed probably needs to be generalized for ILayer.
       var layersManagerService = serviceFactory.GetService<ILayersManagerService>();
@@ -326,9 +325,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 
       // Only the part not yet acquired is counted, e.g. a total of 500 with 200 acquired needs
       // 300.
-      dataSpaceNeeded += layerDataSize.Total - layerDataSize.Acquired;
-
-      newJob.DataSpaceNeeded = dataSpaceNeeded;
+      newJob.DataSpaceNeeded = layerDataSize.Total - layerDataSize.Acquired;
 
       jobDirector.QueueJob(newJob);
     }

@@ -590,8 +590,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 			if(CurrentTileLayer != null)
 			{
 				string platformVmParamsInErr;
-                bool acquireOk = tileLayerManager.CanBeAcquired(CurrentTileLayer, out platformVmParamsInErr);
-				AcquireEnabled = acquireOk;
+				AcquireEnabled = tileLayerManager.CanBeAcquired(CurrentTileLayer, out platformVmParamsInErr);
 				AcquireButtonToolTip = null;
 				if(!AcquireEnabled)
 				{
@@ -1050,7 +1049,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 					return (uint)AcquisitionParameters.NumberOfFrames; 
 				}
 				else
-				{ return (uint)1; }
+				{ return 1; }
 			}
 			set 
 			{
@@ -1098,7 +1097,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 				if(AcquisitionParameters != null && AcquisitionParameters.LineIntegration != null)
 				{ return (uint)AcquisitionParameters.LineIntegration; }
 				else
-				{ return (uint)1; }
+				{ return 1; }
 			}
 			set 
 			{
@@ -1134,7 +1133,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 				if(AcquisitionParameters != null && AcquisitionParameters.ScanInterlacing != null)
 				{ return (uint)AcquisitionParameters.ScanInterlacing; }
 				else
-				{ return (uint)1; }
+				{ return 1; }
 			}
 			set 
 			{
@@ -1648,7 +1647,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 					{
 						// The FindJob check avoids a second entry when this layer's job is already
 						// queued.
-						if ((FindJob()) == null && !jobDirector.QueueJob(job))
+						if (FindJob() == null && !jobDirector.QueueJob(job))
 						{ return; }
 					}
 					else if (result == ShowMessageResult.Cancel)
@@ -1659,7 +1658,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
                 }
                 else
                 {
-					if ((FindJob()) == null)
+					if (FindJob() == null)
 					{
 						ShowMessageResult result = messageService.ShowMessage("There are currently jobs running, would you like to add this acquisition to the queue?",
 																			  "Acquire Tiles", ShowMessageButtons.YesNo, ShowMessageImage.Question);
@@ -1673,7 +1672,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
             {
 				// Queue if still absent, then start. Acquire is disabled only when the director
 				// actually started.
-				if ((FindJob()) == null && !jobDirector.QueueJob(job))
+				if (FindJob() == null && !jobDirector.QueueJob(job))
 				{ return; }
 				if (jobDirector.TryStart())
 				{ AcquireEnabled = false; }	
@@ -1774,8 +1773,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 		{
 			if (xtMicroscopeManager != null && xtMicroscopeManager.IsConnected && xtMicroscopeManager.AvailableBeams.Contains(beamType)) 
 			{
-                IList<ScanResolutionOption> resolutions = xtMicroscopeManager.GetAvailableResolutionOptions(beamType);
-                AvailableResolutions = resolutions;
+                AvailableResolutions = xtMicroscopeManager.GetAvailableResolutionOptions(beamType);
                 DwellTimeList = xtMicroscopeManager.GetDwellTimeList(beamType);
 				ScanInterlacingSupported = XtTileLayerLimits.ScanInterlacingSupported;
 				// Assigns the field, so no LineIntegrationSupported notification is raised here.
@@ -2604,7 +2602,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 				}
 				else
 				{
-					Rendario.Logging.Log.WriteException("GDI Setup encountered an error: " + results.MessageString, "InternalError", "TileSetEditViewModel", results.Exception);
+					Log.WriteException("GDI Setup encountered an error: " + results.MessageString, "InternalError", "TileSetEditViewModel", results.Exception);
 					messageService.ShowMessage("GDI Setup encountered an error.  The setup will have to be run again to complete.\n\n" + results.MessageString, "GDI Setup Error", ShowMessageButtons.Close, ShowMessageImage.Error);
 				}
 
@@ -2617,7 +2615,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 			}
 			catch (Exception e)
 			{
-				Rendario.Logging.Log.WriteException("Error Setting Up GDI", "InternalError", "TileSetEditViewModel", e);
+				Log.WriteException("Error Setting Up GDI", "InternalError", "TileSetEditViewModel", e);
 				messageService.ShowMessage(e.Message, "Error Setting Up GDI", ShowMessageButtons.Close, ShowMessageImage.Error);
 			}
 			finally
@@ -2724,8 +2722,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
 		{
 			get 
 			{
-                bool canChangeLensMode = xtAppSettings.CanChangeLensMode;
-				return AcquisitionParameters != null ? (AcquisitionParameters.LensMode != null && canChangeLensMode) : false;
+				return AcquisitionParameters != null ? (AcquisitionParameters.LensMode != null && xtAppSettings.CanChangeLensMode) : false;
 			}
 			set
 			{

@@ -79,7 +79,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
                currentBeam = value;
                // The beam is sent to the microscope only while it is connected. Otherwise the
                // choice is kept locally only.
-               if (((IMicroscopeManager)xtMicroscopeManager).IsConnected)
+               if (xtMicroscopeManager.IsConnected)
                {
                   // This can cause CurrentBeamTypeChanged to be raised. The handler sets the same
                   // value again, which the equality check stops.
@@ -128,7 +128,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
          }
 
          // A connected microscope keeps its current beam; otherwise the first listed beam is shown.
-         CurrentBeam = ((IMicroscopeManager)xtMicroscopeManager).IsConnected ? xtMicroscopeManager.CurrentBeamType : AvailableBeams[0];
+         CurrentBeam = xtMicroscopeManager.IsConnected ? xtMicroscopeManager.CurrentBeamType : AvailableBeams[0];
          // A beam choice is shown only when there is more than one beam to choose from.
          CurrentBeamEnabled = AvailableBeams.Count > 1;
          CurrentBeamVisible = AvailableBeams.Count > 1;
@@ -145,7 +145,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
          base.UpdateState();
          try
          {
-            bool isMicroscopeConnected = ((IMicroscopeManager)xtMicroscopeManager).IsConnected;
+            bool isMicroscopeConnected = xtMicroscopeManager.IsConnected;
             bool isLocked = systemLockService.IsLocked;
 
             // Beam switching also requires a connected microscope and no system lock.

@@ -95,8 +95,8 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
                 {
                     return (uint)xtAcquisitionParameters.NumberOfFrames.Value;
                 }
-                // Shows one frame when none is stored, which matches NumberOfFramesMin.
-                return 1;
+                // Shows the minimum of one frame when none is stored.
+                return NumberOfFramesMin;
             }
             set
             {

@@ -45,8 +45,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
             // offers the requested beam.
             if (xtMicroscopeManager != null && xtMicroscopeManager.IsConnected && xtMicroscopeManager.AvailableBeams.Contains(beamType))
             {
-                var availableResolutions = xtMicroscopeManager.GetAvailableResolutionOptions(beamType);
-                AvailableResolutions = availableResolutions;
+                AvailableResolutions = xtMicroscopeManager.GetAvailableResolutionOptions(beamType);
 
                 hfwLimits = xtMicroscopeManager.GetHfwLimits(beamType);
                 wdLimits = xtMicroscopeManager.GetWorkingDistanceLimits(beamType);

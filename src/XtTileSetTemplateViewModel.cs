@@ -185,7 +185,7 @@ namespace Rendario.Applications.Perseus.Plugin.XT.ViewModels
                {
                   throw new ValidationException(string.Format("Must be between {0} and {1}", NumberOfFramesMin, NumberOfFramesMax));
                }
-               xtAcquisitionParameters.NumberOfFrames = value != null ? (int?)value : null;
+               xtAcquisitionParameters.NumberOfFrames = (int?)value;
                OnPropertyChanged("NumberOfFrames");
                // Edit permission depends on whether a count is present, so it is raised again on
                // every change.
